@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
-using MelraDex.Core.Services.Exceptions;
 using MelraDex.InternalApi.DTO;
 using MelraDex.InternalApi.InternalServices;
 

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using MelraDex.Core.Data.Entities;
+
+namespace MelraDex.Core.Data.Collections
+{
+    public class RapidTaskCollection : List<RapidTask>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace MelraDex.Core.Data.Entities.Parameters
+{
+    public enum ParameterType
+    {
+        RapidRuleFile = 1
+    }
+}

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="MelraDex.InternalApi.WebApiApplication" Language="C#" %>
