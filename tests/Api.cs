@@ -33,6 +33,13 @@ static class Api
         return JsonNode.Parse(await response.Content.ReadAsStringAsync());
     }
 
+    public static async Task<string> Expect(this Task<HttpResponseMessage> call, System.Net.HttpStatusCode expected)
+    {
+        var response = await call;
+        Assert.Equal(expected, response.StatusCode);
+        return await response.Content.ReadAsStringAsync();
+    }
+
     public static async Task<int> NewJob(int vendorId = 1) =>
         (int)(await Post("jobs", new { SiteId = 1, VendorId = vendorId }).Json())["Id"];
 
