@@ -13,7 +13,7 @@ namespace MelraDex.Core.Services.Transform
             return entities.Select(CompositeEntityToDto).ToList();
         }
 
-        public static RapidTaskInformationDto CompositeEntityToDto(RapidTaskInformation entity)
+        static RapidTaskInformationDto CompositeEntityToDto(RapidTaskInformation entity)
         {
             var task = entity.RapidTask;
             return new RapidTaskInformationDto
