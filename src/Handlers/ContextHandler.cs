@@ -54,7 +54,7 @@ namespace MelraDex.InternalApi.Handlers
                 modelSite = siteService.GetSiteByApiAlias(hostUrl);
 
                 if (modelSite == null && hostUrl.StartsWith("api."))
-                    modelSite = siteService.GetSiteByApiAlias(hostUrl.Replace("api.", string.Empty));
+                    modelSite = siteService.GetSiteByApiAlias(hostUrl.Substring("api.".Length));
             }
 
             return modelSite;

@@ -245,9 +245,8 @@ namespace MelraDex.InternalApi.InternalServices
                 }
 
             }
-            // Only the hours and minutes parts are shown, so whole days are dropped: 26 hours 5
-            // minutes appears as "2H 5M".
-            job.TotalDuration = $"{totalTime:%h}H {totalTime:%m}M";
+            // Whole days count as hours: 26 hours 5 minutes appears as "26H 5M".
+            job.TotalDuration = $"{(int)totalTime.TotalHours}H {totalTime:%m}M";
         }
 
 

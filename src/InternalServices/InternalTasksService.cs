@@ -95,7 +95,7 @@ namespace MelraDex.InternalApi.InternalServices
                     ReEnabledProductCount = r.ReEnabledProductCount,
                     IgnoredInRapidProductCount = r.IgnoredInRapidProductCount,
                     IgnoredSearchOptionProductCount = r.IgnoredSearchOptionProductCount,
-                    TaskDuration = $"{taskDuration:%h}H {taskDuration:%m}M"
+                    TaskDuration = $"{(int)taskDuration.TotalHours}H {taskDuration:%m}M"
                 });
             }
 
