@@ -176,7 +176,7 @@ namespace MelraDex.Core.Services
         /// A job still pending goes back to NotStarted with its tasks that are not completed, and
         /// gives true; any other job, or none, gives false.
         /// </summary>
-        public bool UnsheduleJobAndTasks(int jobId)
+        public bool UnscheduleJobAndTasks(int jobId)
         {
             return (long)Scalar("WITH job AS (UPDATE rapid_jobs SET status = @p1, modified = LOCALTIMESTAMP WHERE id = @p0 AND state = @p2 RETURNING id), " +
                                 "tasks AS (UPDATE rapid_tasks SET status = @p1 WHERE rapid_job_id IN (SELECT id FROM job) AND status <> @p3) " +

@@ -31,8 +31,8 @@ namespace MelraDex.InternalApi.Filters
             if (!string.IsNullOrEmpty(authToken))
             {
                 // Checks the token against access of type 37.
-                var isDataAuthenticated = _siteService.AuthenticateAccess(authToken, 37);
-                if (isDataAuthenticated == null || !isDataAuthenticated.Enabled)
+                var access = _siteService.AuthenticateAccess(authToken, 37);
+                if (access == null || !access.Enabled)
                 {
                     actionContext.Response = actionContext.Request.CreateResponse(HttpStatusCode.Forbidden, "Authorization code mismatch.");
                     return;

@@ -67,13 +67,13 @@ namespace MelraDex.InternalApi.Handlers
         private GeoLocation GetUserLocationFromRequestParameters()
         {
             string countryCode = "US";
-            string[] countryCode2CharArray = HttpContext.Current.Request.UserLanguages;
+            string[] userLanguages = HttpContext.Current.Request.UserLanguages;
 
-            if (countryCode2CharArray != null && countryCode2CharArray.Length > 0 && !string.IsNullOrEmpty(countryCode2CharArray[0]))
+            if (userLanguages != null && userLanguages.Length > 0 && !string.IsNullOrEmpty(userLanguages[0]))
             {
                 try
                 {
-                    CultureInfo culture = CultureInfo.CreateSpecificCulture(countryCode2CharArray[0]);
+                    CultureInfo culture = CultureInfo.CreateSpecificCulture(userLanguages[0]);
                     RegionInfo regionInfo = new RegionInfo(culture.LCID);
                     countryCode = regionInfo.TwoLetterISORegionName;
                 }

@@ -104,8 +104,8 @@ namespace MelraDex.InternalApi.InternalServices
             var jobs = _rapidJobService.GetReportRapidJobs();
             // Vendors and sites are each loaded once for the whole list; the index lookups below
             // throw if a job's vendor or site is not in those results.
-            var commaSeperatedVendorIds = jobs.GetCommaSeparatedString(x => x.VendorId);
-            var vendors = _productService.GetVendors(commaSeperatedVendorIds);
+            var commaSeparatedVendorIds = jobs.GetCommaSeparatedString(x => x.VendorId);
+            var vendors = _productService.GetVendors(commaSeparatedVendorIds);
             var sites = _siteService.GetSitesDictionary();
             var jobModels = new List<JobModel>();
             foreach (var job in jobs)
@@ -122,8 +122,8 @@ namespace MelraDex.InternalApi.InternalServices
         public CollectionModel<JobModel> GetCompletedJobs(int startIndex, int endIndex, int? siteId, int? vendorId, DateTime? fromDate, DateTime? toDate)
         {
             var jobs = _rapidJobService.GetCompletedRapidJobs(startIndex, endIndex, siteId, vendorId, fromDate, toDate);
-            string commaSeperatedVendorIds = jobs.GetCommaSeparatedString(x => x.VendorId);
-            var vendors = _productService.GetVendors(commaSeperatedVendorIds);
+            string commaSeparatedVendorIds = jobs.GetCommaSeparatedString(x => x.VendorId);
+            var vendors = _productService.GetVendors(commaSeparatedVendorIds);
             var sites = _siteService.GetSitesDictionary();
             var jobModels = new CollectionModel<JobModel>();
             foreach (var job in jobs)
@@ -146,8 +146,8 @@ namespace MelraDex.InternalApi.InternalServices
         public IEnumerable<JobModel> GetProductionPushJobsandTasks()
         {
             var jobs = _rapidJobService.GetProductionPushRapidJobs();
-            var commaSeperatedVendorIds = jobs.GetCommaSeparatedString(x => x.VendorId);
-            var vendors = _productService.GetVendors(commaSeperatedVendorIds);
+            var commaSeparatedVendorIds = jobs.GetCommaSeparatedString(x => x.VendorId);
+            var vendors = _productService.GetVendors(commaSeparatedVendorIds);
             var sites = _siteService.GetSitesDictionary();
             var jobModels = new List<JobModel>();
             foreach (var job in jobs)
@@ -165,8 +165,8 @@ namespace MelraDex.InternalApi.InternalServices
         public IEnumerable<JobModel> GetCleanUpJobsAndTasks()
         {
             var jobs = _rapidJobService.GetCleanUpRapidJobs();
-            var commaSeperatedVendorIds = jobs.GetCommaSeparatedString(x => x.VendorId);
-            var vendors = _productService.GetVendors(commaSeperatedVendorIds);
+            var commaSeparatedVendorIds = jobs.GetCommaSeparatedString(x => x.VendorId);
+            var vendors = _productService.GetVendors(commaSeparatedVendorIds);
             var sites = _siteService.GetSitesDictionary();
             var jobModels = new List<JobModel>();
             foreach (var job in jobs)
@@ -280,7 +280,7 @@ namespace MelraDex.InternalApi.InternalServices
 
         public bool UnscheduleJobAndTasks(int jobId)
         {
-            return _rapidJobService.UnsheduleJobAndTasks(jobId);
+            return _rapidJobService.UnscheduleJobAndTasks(jobId);
         }
 
         public void CleanUpJob(int jobId)
@@ -424,14 +424,14 @@ namespace MelraDex.InternalApi.InternalServices
             }
 
             //clean up task
-            var cleanUptask = new RapidTask()
+            var cleanUpTask = new RapidTask()
             {
                 RapidJobId = jobId,
                 Status = RapidStatus.Pending,
                 TaskType = RapidTaskType.CleanUp,
                 Enabled = true
             };
-            _rapidJobService.SaveRapidTask(cleanUptask);
+            _rapidJobService.SaveRapidTask(cleanUpTask);
 
             job.State = RapidState.CleanUp;
             job.Status = RapidStatus.Pending;
@@ -569,8 +569,8 @@ namespace MelraDex.InternalApi.InternalServices
 
             // An unfinished job for the vendor blocks a new one and is reported before the rule
             // file check.
-            var vendorExists = _rapidJobService.IsIncompleteRapidJobs(vendorId);
-            if (vendorExists)
+            var incompleteJobExists = _rapidJobService.IsIncompleteRapidJobs(vendorId);
+            if (incompleteJobExists)
             {
                 response.isVendorOk = false;
                 response.Message = "Incomplete job for vendor exists";

@@ -46,7 +46,7 @@ namespace MelraDex.InternalApi.InternalServices
                 throw new InvalidOperationException($" Task exists (Existing TaskID: {rapidTask.Id})");
             }
 
-            var task1 = new RapidTask()
+            var newTask = new RapidTask()
             {
                 RapidJobId = task.JobId,
                 Status = RapidStatus.NotStarted,
@@ -54,7 +54,7 @@ namespace MelraDex.InternalApi.InternalServices
                 Enabled = true
             };
 
-            _rapidJobService.SaveRapidTask(task1);
+            _rapidJobService.SaveRapidTask(newTask);
         }
 
         /// <summary>
