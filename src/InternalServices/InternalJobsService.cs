@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Linq;
 using MelraDex.InternalApi.DTO;
+using MelraDex.InternalApi.DTO.Constants;
 using MelraDex.Core.Data.Entities;
 using MelraDex.Core.Services;
 using MelraDex.Core.Data.Transform;
@@ -22,7 +23,7 @@ namespace MelraDex.InternalApi.InternalServices
 {
     public class InternalJobsService
     {
-        const string DateTimeFormat = "dd-MMM-yyyy hh:mm tt";
+        const string DateTimeFormat = ApplicationConstants.CompletedTabDateTimeFormat;
 
         readonly RapidJobService _rapidJobService;
         readonly ProductService _productService;

@@ -5,6 +5,7 @@ using MelraDex.Core.Services;
 using System.Linq;
 using MelraDex.Core.Services.Transform;
 using MelraDex.InternalApi.DTO;
+using MelraDex.InternalApi.DTO.Constants;
 using System;
 using MelraDex.InternalApi.Extensions;
 
@@ -83,8 +84,8 @@ namespace MelraDex.InternalApi.InternalServices
                     JobId = r.RapidJobId,
                     TaskType = r.TaskType,
                     Status = r.Status,
-                    StartTime = r.StartTime.GetDateTimeString("dd-MMM-yyyy hh:mm tt"),
-                    EndTime = r.EndTime.GetDateTimeString("dd-MMM-yyyy hh:mm tt"),
+                    StartTime = r.StartTime.GetDateTimeString(ApplicationConstants.CompletedTabDateTimeFormat),
+                    EndTime = r.EndTime.GetDateTimeString(ApplicationConstants.CompletedTabDateTimeFormat),
                     IsError = r.IsError,
                     ErrorMessage = r.ErrorMessage,
                     InsertedRecords = r.InsertedRecords,
@@ -123,8 +124,8 @@ namespace MelraDex.InternalApi.InternalServices
                     JobId = r.RapidJobId,
                     TaskType = r.TaskType,
                     Status = r.Status,
-                    StartTime = r.StartTime.GetDateTimeString("dd-MMM-yyyy hh:mm tt"),
-                    EndTime = r.EndTime.GetDateTimeString("dd-MMM-yyyy hh:mm tt"),
+                    StartTime = r.StartTime.GetDateTimeString(ApplicationConstants.CompletedTabDateTimeFormat),
+                    EndTime = r.EndTime.GetDateTimeString(ApplicationConstants.CompletedTabDateTimeFormat),
                     IsError = r.IsError,
                     ErrorMessage = r.ErrorMessage
                 });
