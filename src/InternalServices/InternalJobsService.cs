@@ -47,7 +47,7 @@ namespace MelraDex.InternalApi.InternalServices
         {
             // The new job goes after every existing one: if the highest order is 7, this job gets
             // 8.
-            job.Order = (_rapidJobService.GetRapidJobMaxOrder()) + 1;
+            job.Order = _rapidJobService.GetRapidJobMaxOrder() + 1;
             var ruleFile = _productService.GetVendorParameter(job.VendorId, ParameterType.RapidRuleFile);
             // A job cannot be scheduled without a rule file, because the vendor's current rule
             // text is copied into the job when it is created.
@@ -352,7 +352,7 @@ namespace MelraDex.InternalApi.InternalServices
                             var recordUpdateTask = taskDtoList.FirstOrDefault(x => x.TaskType == RapidTaskType.RecordUpdate);
                             if (recordUpdateTask != null && recordUpdateTask.Status == RapidStatus.Completed)
                             {
-                                if (recordUpdateTask?.UpdatedRecords > 0)
+                                if (recordUpdateTask.UpdatedRecords > 0)
                                 {
                                     errorCountChange += recordUpdateTask.ErrorRecords;
                                     AddRequiredReportTaskType(recordUpdateTask.UpdatedRecords, requiredReportTaskTypes, reportTaskType);
@@ -365,7 +365,7 @@ namespace MelraDex.InternalApi.InternalServices
                             var dataImportTask = taskDtoList.FirstOrDefault(x => x.TaskType == RapidTaskType.DataImport);
                             if (dataImportTask != null && dataImportTask.Status == RapidStatus.Completed)
                             {
-                                if (dataImportTask?.InsertedRecords > 0)
+                                if (dataImportTask.InsertedRecords > 0)
                                 {
                                     errorCountChange += dataImportTask.ErrorRecords;
                                     AddRequiredReportTaskType(dataImportTask.InsertedRecords, requiredReportTaskTypes, reportTaskType);
@@ -378,7 +378,7 @@ namespace MelraDex.InternalApi.InternalServices
                             var dataExportTask = taskDtoList.FirstOrDefault(x => x.TaskType == RapidTaskType.DataExport);
                             if (dataExportTask != null && dataExportTask.Status == RapidStatus.Completed)
                             {
-                                if (dataExportTask?.DeletedRecords > 0)
+                                if (dataExportTask.DeletedRecords > 0)
                                 {
                                     errorCountChange += dataExportTask.ErrorRecords;
                                     AddRequiredReportTaskType(dataExportTask.DeletedRecords, requiredReportTaskTypes, reportTaskType);
